@@ -271,7 +271,7 @@ namespace CSSReceiverTester
 						configPath = buffer[1];
 					else
 					{
-						configPath = startPath + @"\" + buffer[1];
+						configPath = startPath + Path.DirectorySeparatorChar + buffer[1];
 						displayConsole("Config File: " + configPath);
 					}
 
@@ -349,7 +349,7 @@ namespace CSSReceiverTester
 						msgFileName = buffer;
 					else
 					{
-						msgFileName = Environment.CurrentDirectory + @"\" + buffer;						
+						msgFileName = Environment.CurrentDirectory + Path.DirectorySeparatorChar + buffer;						
 					}
 
 					if (File.Exists(msgFileName))
@@ -434,9 +434,9 @@ namespace CSSReceiverTester
 			if(args != null && args.Length > 0)
 			{
 				startPath = Application.ExecutablePath;
-				// This strips the executable file name. startPath ends without a backslash, so
-				// callers append one.
-				startPath = startPath.Substring(0, startPath.LastIndexOf(@"\"));
+				// This strips the executable file name. startPath ends without a directory
+				// separator, so callers append one.
+				startPath = startPath.Substring(0, startPath.LastIndexOf(Path.DirectorySeparatorChar));
 				Console.WriteLine("Environment CurrentDirectory: " + startPath);
 				// Parse Parameter
 				parseParameter(args);
@@ -594,7 +594,7 @@ namespace CSSReceiverTester
 			{
 				// The CSS configuration file is read from the executable folder. Any failure to
 				// read or parse it is ignored.
-				StreamReader sr = new StreamReader(Application.StartupPath + "\\cssConfiguration.cfg");
+				StreamReader sr = new StreamReader(Application.StartupPath + Path.DirectorySeparatorChar + "cssConfiguration.cfg");
 				config = sr.ReadToEnd();
 	
 				// Config Parse
