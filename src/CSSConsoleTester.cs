@@ -592,17 +592,19 @@ namespace CSSReceiverTester
 
 			try
 			{
-				// The CSS configuration file is read from the executable folder. Any failure to
-				// read or parse it is ignored.
+				// The CSS configuration file is read from the executable folder. A failure to read
+				// or parse it is printed, and the program goes on.
 				StreamReader sr = new StreamReader(Application.StartupPath + Path.DirectorySeparatorChar + "cssConfiguration.cfg");
 				config = sr.ReadToEnd();
+				sr.Close();
 	
 				// Config Parse
 				CSSConfiguration cssConfiguration = CSSConfiguration.getInstance();
 				cssConfiguration.parse(config);
 			}
-			catch
+			catch (Exception e)
 			{
+				displayConsole("The CSS configuration file cannot be loaded: " + e.Message);
 			}
 		}
 
@@ -651,8 +653,16 @@ namespace CSSReceiverTester
                         }
                         catch (Exception e)
                         {
-                            cssMessage.SetBody("ERROR");
-                            cssReceiver.reply(cssMessage);
+                            try
+                            {
+                                cssMessage.SetBody("ERROR");
+                                cssReceiver.reply(cssMessage);
+                            }
+                            catch (Exception replyException)
+                            {
+                                // A failed error reply is printed; the thread goes on.
+                                Console.WriteLine(replyException.Message);
+                            }
                             System.Threading.Thread.Sleep(100);
                             Console.WriteLine(e.Message);
                         }

@@ -39,13 +39,17 @@ wait_for() { # text, log name: waits up to 20 s for the text to appear in the lo
 	for _ in $(seq 100); do grep -qF "$1" "$OUT/$2.log" && return; sleep 0.2; done
 }
 
-# Error paths, and the start with no arguments, while no daemon runs.
+# Error paths while no daemon runs and cssConfiguration.cfg is hidden, then the start with no
+# arguments.
+mv cssConfiguration.cfg cssConfiguration.cfg.hidden
 sender missing_file SEND COUNT 1 FILE Missing.txt EQ07
 run missing_config SENDER,/nonexistent/Sender.xml,3,7,EQ
 run two_arguments SENDER,Sender.xml,3,7,EQ extra
 run no_daemon RECEIVER,Receiver.xml,3,7,EQ
 wait "${pids[@]}"
+mv cssConfiguration.cfg.hidden cssConfiguration.cfg
 check "error paths" 'grep -q "The configuration file does not exist." $OUT/missing_config.log &&
+	grep -q "The CSS configuration file cannot be loaded" $OUT/no_daemon.log &&
 	grep -q "Parameter is incorrect" $OUT/two_arguments.log &&
 	grep -q "The message file does not exist." $OUT/missing_file.log &&
 	grep -q "Cannot connect to the daemon" $OUT/no_daemon.log && ! grep -q "Receiver is Starting." $OUT/no_daemon.log'
