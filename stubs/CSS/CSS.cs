@@ -188,7 +188,7 @@ namespace CyteDex.PeakPerformance.CSS
 				replies[id] = null;
 				write("SEND", subject, body, "1", id, Dns.GetHostName());
 				while (replies[id] == null && DateTime.Now < deadline)
-					Monitor.Wait(replies, deadline - DateTime.Now);
+					Monitor.Wait(replies, Math.Max(0, (int)(deadline - DateTime.Now).TotalMilliseconds));
 
 				string reply = replies[id] ?? "TIMEOUT";
 				replies.Remove(id);
