@@ -260,7 +260,6 @@ namespace CSSReceiverTester
 					string[] buffer = args[0].Split(',');
 
 					myType		= buffer[0].ToUpper();
-					configPath	= "";
 
 					// The working directory is set to the executable folder so that relative
 					// message-file paths in the config, resolved against it, point next to the
@@ -342,7 +341,6 @@ namespace CSSReceiverTester
 				}
 				else if (setMsgType.Equals("FILE"))
 				{
-					msgFileName = "";					
 					string buffer = root["message"].Attributes["msg"].Value;
 					
 					if(Path.IsPathRooted(buffer))
@@ -483,8 +481,7 @@ namespace CSSReceiverTester
                 string tmpStrEx = tmpStr.Replace("[TID]", loopCount.ToString());
 				if(m_isSend) cssSender.send(targetSubject, tmpStrEx); 
 				else {
-					CSSMessage reply = null;
-					reply = cssSender.sendWait(targetSubject, tmpStrEx, m_sendTimeOut);
+					CSSMessage reply = cssSender.sendWait(targetSubject, tmpStrEx, m_sendTimeOut);
 					if(reply.GetStringBody().ToUpper().Equals("TIMEOUT")) displayConsole(reply.GetStringBody());
 				}
 
@@ -588,14 +585,12 @@ namespace CSSReceiverTester
 
 		private void loadConfig()
 		{		
-			string config = "";
-
 			try
 			{
 				// The CSS configuration file is read from the executable folder. A failure to read
 				// or parse it is printed, and the program goes on.
 				StreamReader sr = new StreamReader(Application.StartupPath + Path.DirectorySeparatorChar + "cssConfiguration.cfg");
-				config = sr.ReadToEnd();
+				string config = sr.ReadToEnd();
 				sr.Close();
 	
 				// Config Parse
@@ -682,7 +677,6 @@ namespace CSSReceiverTester
 				doc.XmlResolver = null;
 				doc.LoadXml(receivedMsg);
 				XmlNode header  = doc.DocumentElement["header"];
-                string rcvHeader = "";
 
 				string eqpid = header["eqpid"].InnerText;
 				string recipeid = header["recipeid"].InnerText;
@@ -694,8 +688,7 @@ namespace CSSReceiverTester
 				// The header fields are joined without separators. Dots, slashes and pipes in the
 				// recipe id become underscores, so the result can be used as a file name, for
 				// example in SendReplyMsg.
-				rcvHeader = string.Format("{0}{1}{2}{3}", eqpid, recipeid, stream, function);
-				return rcvHeader;
+				return string.Format("{0}{1}{2}{3}", eqpid, recipeid, stream, function);
 			}
 			catch (Exception e)
 			{
@@ -711,9 +704,7 @@ namespace CSSReceiverTester
 			file = file + rcvHeader + ".txt";
 
 			string rcvRaw = FileToStr(file);
-			string toEsmMsg = MakeToReplyMsg(rcvRaw, replyData);
-                
-			return toEsmMsg;
+			return MakeToReplyMsg(rcvRaw, replyData);
 		}
 
 		private string MakeToReplyMsg(string pstr_RawData, string pstr_ReplyData)
