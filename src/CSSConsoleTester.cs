@@ -462,7 +462,7 @@ namespace CSSReceiverTester
 			bool first = true;
 			string stimestr = "";
 			string etimestr = "";
-			string msgh = "";
+			string sendTimeStr = "";
 
 			// Messages of 1000 characters or more print only their length, to keep the console
 			// readable.
@@ -474,10 +474,10 @@ namespace CSSReceiverTester
             while(true)
             {
                 loopCount ++;
-                msgh = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                sendTimeStr = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 // Every send replaces [TIME] with the send moment and [TID] with the running loop
                 // number, which starts at 1.
-                string tmpStr = sendMessage.Replace("[TIME]", msgh);
+                string tmpStr = sendMessage.Replace("[TIME]", sendTimeStr);
                 string tmpStrEx = tmpStr.Replace("[TID]", loopCount.ToString());
 				if(m_isSend) cssSender.send(targetSubject, tmpStrEx); 
 				else {
@@ -490,8 +490,8 @@ namespace CSSReceiverTester
 					// The start time is parsed back from the millisecond-precision stamp put into
 					// the first message, so both it and the result file's start column match that
 					// message's [TIME].
-					stime = DateTime.Parse(msgh).Ticks;
-					stimestr   = msgh;
+					stime = DateTime.Parse(sendTimeStr).Ticks;
+					stimestr   = sendTimeStr;
 					first = false;
 				}
 				
@@ -502,7 +502,7 @@ namespace CSSReceiverTester
 					// still sends once, because the check follows the first send.
 					if(loopCount >= sendCount)
 					{
-						etimestr = msgh;
+						etimestr = sendTimeStr;
 						break;
 					}
 				}
@@ -515,7 +515,7 @@ namespace CSSReceiverTester
 					// and before the sleep, so the last message can go out after the limit.
 					if(duration.TotalMilliseconds > sendCount*60*1000)
 					{
-						etimestr = msgh;
+						etimestr = sendTimeStr;
 						break;
 					}
 				}
